@@ -1,0 +1,8 @@
+namespace Kiosk.Touchless.Share.Enums
+{
+    public enum ClientType
+    {
+        RemoteControl,
+        Hybrid
+    }
+}

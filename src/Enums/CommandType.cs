@@ -1,0 +1,12 @@
+namespace Kiosk.Touchless.Share.Enums;
+
+public enum CommandType
+{
+    MouseMove,
+    Click,
+    TextKeyIn,
+    ControlKeyIn,
+    ControlCommand,
+    ClearAllText,
+    LocationClick
+}

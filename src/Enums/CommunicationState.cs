@@ -1,0 +1,9 @@
+namespace Kiosk.Touchless.Share.Enums;
+
+public enum CommunicationState
+{
+    Unknown,
+    Connecting,
+    Connected,
+    ConnectionDropped
+}

@@ -1,0 +1,9 @@
+namespace Kiosk.Touchless.Share.Enums;
+
+public enum ControlKeyInType
+{
+    None,
+    Backspace,
+    Delete,
+    Enter
+}

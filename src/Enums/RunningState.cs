@@ -1,0 +1,9 @@
+namespace Kiosk.Touchless.Share.Enums;
+
+public enum RunningState
+{
+    Sleeping,
+    Starting,
+    Running,
+    Stopping
+}

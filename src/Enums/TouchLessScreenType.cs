@@ -1,0 +1,7 @@
+namespace Kiosk.Touchless.Share.Enums;
+
+public enum TouchLessScreenType
+{
+    FormView,
+    Wait
+}

@@ -1,0 +1,9 @@
+namespace Kiosk.Touchless.Share.Enums;
+
+public enum UiControlType
+{
+    Button,
+    Label,
+    InputBox,
+    Spinner
+}

@@ -1,0 +1,10 @@
+namespace Kiosk.Touchless.Share.Enums;
+
+public enum WindowLocation
+{
+    Left,
+    Center,
+    Right,
+    Top,
+    Bottom
+}

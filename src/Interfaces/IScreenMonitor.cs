@@ -1,0 +1,8 @@
+namespace Kiosk.Touchless.Share.Interfaces
+{
+    public interface IScreenMonitor
+    {
+        byte[] CaptureMainScreen();
+    }
+
+}

@@ -1,0 +1,9 @@
+using System;
+
+namespace Kiosk.Touchless.Share.Models
+{
+    public class ReceiveControlCommandEvent : EventArgs
+    {
+        public ControlCommand Command { get; set; }
+    }
+}

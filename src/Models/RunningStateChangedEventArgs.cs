@@ -1,0 +1,9 @@
+using System;
+
+namespace Kiosk.Touchless.Share.Models
+{
+    public class RunningStateChangedEventArgs : EventArgs
+    {
+        public Enums.RunningState CurrentState { get; set; }
+    }
+}
