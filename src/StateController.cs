@@ -90,7 +90,7 @@ namespace Kiosk.Touchless.Share
             else
             {
                 _logger.Info("Cannot sleep");
-                throw new Exception("Only can start when it's in stopping");
+                throw new Exception("Only can sleep when it's in stopping");
             }
         }
 

@@ -67,6 +67,7 @@ namespace Kiosk.Touchless.Share.Provider
 
         public Autofac.Core.IDisposer Disposer => _container.Disposer;
         public object Tag => _container.Tag;
+        public System.Diagnostics.DiagnosticListener DiagnosticSource => _container.DiagnosticSource;
 
         public event EventHandler<Autofac.Core.Lifetime.LifetimeScopeBeginningEventArgs> ChildLifetimeScopeBeginning;
         public event EventHandler<Autofac.Core.Lifetime.LifetimeScopeEndingEventArgs> CurrentScopeEnding;
@@ -86,7 +87,7 @@ namespace Kiosk.Touchless.Share.Provider
                     builder.RegisterTypes(services).AsImplementedInterfaces().SingleInstance();
 
                 var presenters = assembly.GetTypes()
-                    .Where(t => !t.IsAssignableTo<IService>()).ToArray();
+                    .Where(t => !t.IsAssignableTo<IService>() && t.GetConstructors().Length != 0).ToArray();
                 if (presenters.Length != 0)
                     builder.RegisterTypes(presenters).AsImplementedInterfaces();
             }

@@ -16,11 +16,6 @@ using Kiosk.Touchless.Share.Interfaces;
 using Kiosk.Touchless.Share.Models;
 using Newtonsoft.Json;
 using MQTTnet;
-using MQTTnet.Client;
-using MQTTnet.Client.Connecting;
-using MQTTnet.Client.Disconnecting;
-using MQTTnet.Client.Options;
-using MQTTnet.Extensions.WebSocket4Net;
 using MQTTnet.Protocol;
 using NLog;
 
@@ -135,7 +130,7 @@ namespace Kiosk.Touchless.Share.Services
                 var messageToPublish = new MqttApplicationMessageBuilder()
                     .WithTopic(_currentResponseTopic)
                     .WithPayload(GetUtf8Bytes(request))
-                    .WithAtLeastOnceQoS()
+                    .WithQualityOfServiceLevel(MqttQualityOfServiceLevel.AtLeastOnce)
                     .Build();
 
                 await _mqttClient.PublishAsync(messageToPublish,_tokenSource.Token);
@@ -167,7 +162,7 @@ namespace Kiosk.Touchless.Share.Services
             var signedUrl = conn.SignRequestUrl();
 
 
-            var factory = new MqttFactory().UseWebSocket4Net();
+            var factory = new MqttClientFactory();
             var guid = Guid.NewGuid().ToString().Split('-');
             var id = accessKeyId + guid[0] + guid[1];
             var connectionId = PrefixConstant.InputInjectorConnectionIdPrefix + id;
@@ -177,14 +172,22 @@ namespace Kiosk.Touchless.Share.Services
 
             var options = new MqttClientOptionsBuilder()
                 .WithClientId(connectionId)
-                .WithCommunicationTimeout(TimeSpan.FromSeconds(15))
+                .WithTimeout(TimeSpan.FromSeconds(15))
                 .WithKeepAlivePeriod(TimeSpan.FromSeconds(15))
-                .WithWebSocketServer(signedUrl)
+                .WithWebSocketServer(o => o.WithUri(signedUrl))
                 .Build();
 
-            _mqttClient.UseConnectedHandler(MqttClientOnConnectionEvent);
-            _mqttClient.UseDisconnectedHandler(MqttClientDisConnectionEvent);
-            _mqttClient.UseApplicationMessageReceivedHandler(MqttMessageReceiveEvent);
+            _mqttClient.ConnectedAsync += MqttClientOnConnectionEvent;
+            _mqttClient.DisconnectedAsync += e =>
+            {
+                MqttClientDisConnectionEvent(e);
+                return Task.CompletedTask;
+            };
+            _mqttClient.ApplicationMessageReceivedAsync += e =>
+            {
+                MqttMessageReceiveEvent(e);
+                return Task.CompletedTask;
+            };
 
             try
             {
