@@ -26,4 +26,5 @@ public class TouchLessConfig
     public ClientType ClientType { get; set; }
     public bool EnableLongCredentials { get; set; }
     public TimeSpan HideQrCodeTimeout { get; set; }
+    public string InternetTimeUrl { get; set; } = "https://www.google.com";
 }

@@ -218,7 +218,7 @@ namespace Kiosk.Touchless.Share.Services
         public DateTime GetDateTimeFromInternet()
         {
             var dateTime = DateTime.MinValue;
-            var request = (HttpWebRequest)WebRequest.Create("https://www.google.com");
+            var request = (HttpWebRequest)WebRequest.Create(_touchLessConfig.InternetTimeUrl);
 
             request.Method = "GET";
             request.Accept = "text/html, application/xhtml+xml, */*";
