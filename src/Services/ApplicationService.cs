@@ -151,7 +151,7 @@ namespace Kiosk.Touchless.Share.Services
             url = _webClientUrl + "?";
 
             // Long mode puts every public property of the credential into the query string,
-            // unencoded. Short mode stores them under a fresh id and puts only that id in the
+            // each value escaped. Short mode stores them under a fresh id and puts only that id in the
             // link.
             if (_touchLessConfig.EnableLongCredentials)
             {
@@ -163,7 +163,7 @@ namespace Kiosk.Touchless.Share.Services
                     string propertyName = item.Name;
                     string propertyValue = (item.GetValue(credential, null)).ToString();
 
-                    url += propertyName + "=" + propertyValue + "&";
+                    url += propertyName + "=" + Uri.EscapeDataString(propertyValue) + "&";
                 }
 
                 // remove last '&'
