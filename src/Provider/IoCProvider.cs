@@ -154,7 +154,7 @@ namespace Kiosk.Touchless.Share.Provider
             foreach (var pattern in dllNamePatterns)
             {
                 var files = Directory.GetFiles(executingDirectory, pattern, SearchOption.AllDirectories);
-                var assemblyFileNames = files.Select(Path.GetFileName).ToList();
+                var assemblyFileNames = files.Select(file => Path.GetRelativePath(executingDirectory, file)).ToList();
                 assemblyFileNames.ForEach(filename =>
                 {
                     var assembly = Assembly.LoadFrom(Path.Combine(executingDirectory, filename));
