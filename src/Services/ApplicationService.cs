@@ -262,7 +262,7 @@ namespace Kiosk.Touchless.Share.Services
 
             try
             {
-                cmd = JsonConvert.DeserializeObject<ControlCommand>(e.Message);
+                cmd = JsonConvert.DeserializeObject<ControlCommand>(e.Message) ?? throw new JsonSerializationException("Empty message");
             }
             catch (Exception)
             {
@@ -274,7 +274,15 @@ namespace Kiosk.Touchless.Share.Services
             // input generator.
             if (cmd.Type == CommandType.ControlCommand)
             {
-                HandleControlCommand(cmd.Code);
+                try
+                {
+                    HandleControlCommand(cmd.Code);
+                }
+                catch (ArgumentOutOfRangeException)
+                {
+                    // An unknown code is logged there and dropped here, like a malformed message.
+                    return;
+                }
             }
             else
             {

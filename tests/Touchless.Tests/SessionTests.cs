@@ -97,9 +97,12 @@ public class SessionTests
         await using var phone = await Phone.Connect(_kiosk);
 
         await phone.Send("{not json");
+        await phone.Send("");
+        await phone.Send("{\"Type\":\"ControlCommand\",\"Code\":99}");
         var received = await NextCommand(() => phone.Send("{\"Type\":\"MouseMove\",\"MouseMovement\":{\"StartPoint\":{\"X\":1,\"Y\":2},\"EndPoint\":{\"X\":30,\"Y\":40}}}"));
 
         Assert.True(await _kiosk.Logged("Failed to deserialize object from received message"));
+        Assert.True(await _kiosk.Logged("Unknown control code recived, code: 99"));
         Assert.Equal(CommandType.MouseMove, received.Command.Type);
         Assert.True(await _kiosk.Logged("InputGenerateService Mouse move from (1, 2) to (30, 40)"));
         await NextCommand(() => phone.Send("{\"Type\":\"TextKeyIn\",\"InputText\":\"hello\"}"));
