@@ -211,8 +211,15 @@ namespace Kiosk.Touchless.Share.Services
         private void SystemTimeCheck()
         {
             var systemDatetime = DateTime.UtcNow;
-            var realUtcTime = GetDateTimeFromInternet();
-            _logger.Info($"Current system time:{systemDatetime}, Internet time:{realUtcTime}");
+            try
+            {
+                var realUtcTime = GetDateTimeFromInternet();
+                _logger.Info($"Current system time:{systemDatetime}, Internet time:{realUtcTime}");
+            }
+            catch (Exception ex)
+            {
+                _logger.Warn($"Current system time:{systemDatetime}, Internet time unavailable: {ex.Message}");
+            }
         }
 
         public DateTime GetDateTimeFromInternet()
@@ -225,7 +232,7 @@ namespace Kiosk.Touchless.Share.Services
             request.UserAgent = "Mozilla/5.0 (compatible; MSIE 10.0; Windows NT 6.1; Trident/6.0)";
             request.ContentType = "application/x-www-form-urlencoded";
             request.CachePolicy = new RequestCachePolicy(RequestCacheLevel.NoCacheNoStore);
-            var response = (HttpWebResponse)request.GetResponse();
+            using var response = (HttpWebResponse)request.GetResponse();
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 var todaysDates = response.Headers["date"];

@@ -142,14 +142,24 @@ public class SessionTests
         var before = (await _kiosk.Credential())["Id"];
         var aborted = _kiosk.Next(ApplicationState.SessionAbort);
         var session = _kiosk.Next(ApplicationState.NewSessionStart, 40);
-
-        // A client that connects under the kiosk's client id takes its connection over.
-        using var takeover = await Kiosk.Connect(kioskClient.Options.ClientId);
-        await aborted;
-        await session;
+        var config = await _kiosk.Application.Config;
+        var timeUrl = config.InternetTimeUrl;
+        // The reconnect goes on when its time check finds no network.
+        config.InternetTimeUrl = "https://localhost:1/";
+        try
+        {
+            // A client that connects under the kiosk's client id takes its connection over.
+            using var takeover = await Kiosk.Connect(kioskClient.Options.ClientId);
+            await aborted;
+            await session;
+            await takeover.DisconnectAsync();
+        }
+        finally
+        {
+            config.InternetTimeUrl = timeUrl;
+        }
 
         Assert.NotEqual(before, (await _kiosk.Credential())["Id"]);
-        await takeover.DisconnectAsync();
     }
 
     [Fact]
