@@ -1,3 +1,4 @@
+using System.Threading.Tasks;
 using Autofac;
 using EmbedIO;
 using EmbedIO.Routing;
@@ -16,7 +17,7 @@ namespace Kiosk.Touchless.Share.Services.WebApiRoutes
         }
 
         [Route(HttpVerbs.Get, "/sendScreenConfig")]
-        public async void SendScreenConfig([QueryField] string screenName)
+        public async Task SendScreenConfig([QueryField] string screenName)
         {
             if (string.IsNullOrEmpty(screenName))
                 return;
