@@ -82,7 +82,7 @@ namespace Kiosk.Touchless.Share.Services
             // this id connect.
             string connectionId = $"{PrefixConstant.WebClientConnectionIdPrefix}{_touchLessConfig.AccessKeyId}{id}";
             // Topic root shared by all sessions of this access key. Each client may only publish
-            // or receive under its own "<id>/request" topic.
+            // to its own "<id>/request" topic, and subscribe to it and to "<id>/response".
             string topicPath = $"touchless/{_touchLessConfig.AccessKeyId}/";
 
             AwsPolicy policy = new AwsPolicy
@@ -103,6 +103,18 @@ namespace Kiosk.Touchless.Share.Services
                         Effect = "Allow",
                         Action = new string[] { "iot:Publish", "iot:Receive" },
                         Resource = new string[] { $"{mqttArn}:topic/{topicPath}{connectionId}/request" },
+                    },
+                    new AwsStatement
+                    {
+                        Sid = "MqttSub",
+                        Effect = "Allow",
+                        Action = new string[] { "iot:Subscribe", "iot:Receive" },
+                        Resource = new string[]
+                        {
+                            $"{mqttArn}:topicfilter/{topicPath}{connectionId}/request",
+                            $"{mqttArn}:topicfilter/{topicPath}{connectionId}/response",
+                            $"{mqttArn}:topic/{topicPath}{connectionId}/response"
+                        },
                     }
                 }
             };
