@@ -417,7 +417,7 @@ namespace Kiosk.Touchless.Share.Services
             string secretAccessKey = _touchLessConfig.SecretAccessKey;
             RegionEndpoint region = RegionEndpoint.GetBySystemName(_touchLessConfig.AwsRegion);
 
-            AmazonDynamoDBClient dbClient = new AmazonDynamoDBClient(accessKeyId, secretAccessKey, region);
+            using AmazonDynamoDBClient dbClient = new AmazonDynamoDBClient(accessKeyId, secretAccessKey, region);
 
             Dictionary<string, AttributeValue> attributes = new Dictionary<string, AttributeValue>();
 

@@ -71,7 +71,7 @@ namespace Kiosk.Touchless.Share.Services
             string mqttArn = _touchLessConfig.MqttArn;
             CommunicationType communicationType = _touchLessConfig.CommunicationType;
 
-            AmazonSecurityTokenServiceClient client = new AmazonSecurityTokenServiceClient(accessKeyId, secretAccessKey, region);
+            using AmazonSecurityTokenServiceClient client = new AmazonSecurityTokenServiceClient(accessKeyId, secretAccessKey, region);
 
             // A GUID's first two groups give 8 + 4 = 12 hex characters. These are used as the
             // federation user name and as part of the client id.
