@@ -90,7 +90,7 @@ namespace Kiosk.Touchless.Share.Services
             _communicationService.CommunicationStateChangeEvent += CommunicationStateChangeEvent;
 
             // Created disarmed. It is only armed by StartNewSession or by command handling.
-            _credentialReflashTimer = new Timer(ReflashTempCredential);
+            _credentialRefreshTimer = new Timer(RefreshTempCredential);
 
             // init other things
             _webClientUrl = _touchLessConfig.WebClientUrl;
@@ -243,13 +243,13 @@ namespace Kiosk.Touchless.Share.Services
             TimeSpan doubleTimeout = TimeSpan.FromMilliseconds(tempCredentialTimeout * 2);
             // Disarmed while a credential is fetched, so a tick cannot start a second session
             // during the await.
-            _credentialReflashTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            _credentialRefreshTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
             // GetTempCredential retries until it succeeds, so this may wait indefinitely.
             _currentCredential = await _authService.GetTempCredential(doubleTimeout);
             await _communicationService.StartSession(_currentCredential);
 
-            _credentialReflashTimer.Change((int)tempCredentialTimeout, Timeout.Infinite);
+            _credentialRefreshTimer.Change((int)tempCredentialTimeout, Timeout.Infinite);
 
             StateChangeEvent?.Invoke(this, ApplicationState.NewSessionStart);
 
@@ -296,7 +296,7 @@ namespace Kiosk.Touchless.Share.Services
 
             // reset the temporary credential timer
             int idleTimeout = (int)_touchLessConfig.IdleTimeout.TotalMilliseconds;
-            _credentialReflashTimer.Change(idleTimeout, Timeout.Infinite);
+            _credentialRefreshTimer.Change(idleTimeout, Timeout.Infinite);
         }
 
         private void ClientDisconnectEvent(object sender, string clientId)
@@ -313,7 +313,7 @@ namespace Kiosk.Touchless.Share.Services
                 // Connected start a fresh session.
                 case CommunicationState.ConnectionDropped: // lost connection
                     _connectionDropped = true;
-                    _credentialReflashTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                    _credentialRefreshTimer.Change(Timeout.Infinite, Timeout.Infinite);
                     StateChangeEvent?.Invoke(this, ApplicationState.SessionAbort);
                     break;
                 case CommunicationState.Connected:
@@ -346,16 +346,16 @@ namespace Kiosk.Touchless.Share.Services
                     break;
                 case ControlCode.StartSession:
                     int idleTimeout = (int)_touchLessConfig.IdleTimeout.TotalMilliseconds;
-                    _credentialReflashTimer.Change(idleTimeout, Timeout.Infinite);
+                    _credentialRefreshTimer.Change(idleTimeout, Timeout.Infinite);
                     _inputGenerateService.SoftReset();
                     break;
                 case ControlCode.EndSession:
                     _logger.Info("Entry end session progress");
-                    _credentialReflashTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                    _credentialRefreshTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
                     // Called directly, so the old session ends and new credentials are fetched at
                     // once instead of waiting for the timer.
-                    ReflashTempCredential(null);
+                    RefreshTempCredential(null);
                     break;
                 default:
                     _logger.Error($"Unknown control code recived, code: {code}");
@@ -387,9 +387,9 @@ namespace Kiosk.Touchless.Share.Services
         /// Timer callback, so it runs on a thread-pool thread. Ends the current session and starts
         /// one with new credentials, and StartNewSession re-arms the timer.
         /// </summary>
-        private async void ReflashTempCredential(object state)
+        private async void RefreshTempCredential(object state)
         {
-            _logger.Info("timer: ReflashTempCredential triggered");
+            _logger.Info("timer: RefreshTempCredential triggered");
 
             await _communicationService.EndSession();
 
@@ -477,7 +477,7 @@ namespace Kiosk.Touchless.Share.Services
 
         private ITempCredential _currentCredential;
         private TimeSpan _tempCredentialTimeout;
-        private Timer _credentialReflashTimer;
+        private Timer _credentialRefreshTimer;
 
         private TouchLessConfig _touchLessConfig;
 
