@@ -104,8 +104,7 @@ namespace Kiosk.Touchless.Share.Provider
             {
                 Assembly assembly = typeof(IoCProvider).GetTypeInfo().Assembly;
                 var resources = new ResourceManager(EnableServicesResource, assembly);
-                var tmp = resources.GetString(EnableServicesKey).Split(',');
-                return new List<string>(tmp);
+                return new List<string>(resources.GetString(EnableServicesKey).Split(','));
             }
             catch (Exception ex)
             {
@@ -134,8 +133,7 @@ namespace Kiosk.Touchless.Share.Provider
         {
             var currentDomain = AppDomain.CurrentDomain;
             Assembly[] assemblies = currentDomain.GetAssemblies();
-            var result = assemblies.Where(assembly => assembly.FullName.Contains("Kiosk.Touchless.")).ToList();
-            return result;
+            return assemblies.Where(assembly => assembly.FullName.Contains("Kiosk.Touchless.")).ToList();
         }
 
         private List<Assembly> GetTouchlessAssembliesOnWindows()

@@ -146,9 +146,7 @@ namespace Kiosk.Touchless.Share.Services
                 throw new NullReferenceException(message);
             }
 
-            string url = "";
-
-            url = _webClientUrl + "?";
+            string url = _webClientUrl + "?";
 
             // Long mode puts every public property of the credential into the query string,
             // each value escaped. Short mode stores them under a fresh id and puts only that id in the
@@ -448,7 +446,7 @@ namespace Kiosk.Touchless.Share.Services
 
             try
             {
-                PutItemResponse response = await dbClient.PutItemAsync(request);
+                await dbClient.PutItemAsync(request);
             }
             catch (Exception ex)
             {

@@ -84,7 +84,6 @@ namespace Kiosk.Touchless.Share.Services
 
             _logger.Info("StartSession with id:" + _currentAccessInfo.Id);
 
-            var brokerAddress = _touchLessConfig.MqttBrokerAddress;
             _tokenSource = new CancellationTokenSource();
             _currentRequestTopic = $"{_currentAccessInfo.TopicPath}{_currentAccessInfo.Id}/request";
             _currentResponseTopic = $"{_currentAccessInfo.TopicPath}{_currentAccessInfo.Id}/response";
