@@ -116,8 +116,8 @@ namespace Kiosk.Touchless.Share.Provider
         private List<Assembly> GetTouchlessAssemblies()
         {
             List<Assembly> assemblies;
-            var executionDir = System.Runtime.InteropServices.RuntimeInformation.FrameworkDescription;
-            if (executionDir.StartsWith("Mono", StringComparison.OrdinalIgnoreCase))
+            var frameworkDescription = System.Runtime.InteropServices.RuntimeInformation.FrameworkDescription;
+            if (frameworkDescription.StartsWith("Mono", StringComparison.OrdinalIgnoreCase))
             {
                 assemblies = GetTouchlessAssembliesOnAndroid();
             }
@@ -138,8 +138,8 @@ namespace Kiosk.Touchless.Share.Provider
 
         private List<Assembly> GetTouchlessAssembliesOnWindows()
         {
-            var assemblyLocation = Assembly.GetExecutingAssembly();
-            var executingDirectory = Path.GetDirectoryName(new Uri(assemblyLocation.CodeBase).LocalPath);
+            var executingAssembly = Assembly.GetExecutingAssembly();
+            var executingDirectory = Path.GetDirectoryName(new Uri(executingAssembly.CodeBase).LocalPath);
 
             if (executingDirectory == null)
             {

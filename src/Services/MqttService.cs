@@ -234,8 +234,8 @@ namespace Kiosk.Touchless.Share.Services
             using var response = (HttpWebResponse)request.GetResponse();
             if (response.StatusCode == HttpStatusCode.OK)
             {
-                var todaysDates = response.Headers["date"];
-                dateTime = DateTime.ParseExact(todaysDates, "ddd, dd MMM yyyy HH:mm:ss 'GMT'", CultureInfo.InvariantCulture.DateTimeFormat);
+                var dateHeader = response.Headers["date"];
+                dateTime = DateTime.ParseExact(dateHeader, "ddd, dd MMM yyyy HH:mm:ss 'GMT'", CultureInfo.InvariantCulture.DateTimeFormat);
             }
 
             return dateTime;
